@@ -106,9 +106,9 @@ namespace MViewVLC
 			}
 			argName = InFile;
 			var services = new ServiceCollection();
-			services.AddSingleton<VideoLibrary.IPlaybackService, VideoLibrary.PlaybackService>();
+			services.AddSingleton<VLCLibHelper.IPlaybackService, VLCLibHelper.PlaybackService>();
 			Services = services.BuildServiceProvider();
-			VideoLibrary.Thumbnail.SetFFmpegPath(System.IO.Path.Combine(AppContext.BaseDirectory, "ffmpeg"));
+			VideoLibrary.ThumbnailExtractor.SetFFmpegPath(System.IO.Path.Combine(AppContext.BaseDirectory, "ffmpeg"));
 			new MainWindow().Show();
 		}
 		protected override async void OnExit(ExitEventArgs e) {

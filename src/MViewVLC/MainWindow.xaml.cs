@@ -25,6 +25,7 @@ using System.Xml.Linq;
 
 using ControlLibrary;
 using VideoLibrary;
+using VLCLibHelper;
 
 namespace MViewVLC
 {
@@ -306,7 +307,7 @@ namespace MViewVLC
 
             floatingTip.ImageList = _thumbImage.vThumb2;
 
-            await mediaElement.Initialize(this, videoViewbox, App.Services?.GetRequiredService<IPlaybackService>(), DummyHost.Handle);
+            await mediaElement.Initialize(this);
             videoViewbox.MediaPlayer = mediaElement.MediaPlayer;
         }
 
@@ -518,7 +519,7 @@ namespace MViewVLC
                         foreach (var inf in _thumbImage.vThumb1)
                         {
                             string temp = Path.Combine(App.WorkPath, $"{DateTime.Now.ToUniversalTime().Ticks:x16}.png");
-                            ThumbnailImage.SceneToFile(temp, inf.Image);
+                            ThumbnailImage.SceneToFile(temp, inf.bitmap);
                             img.Append($"Image:{temp}>File:{_fileName}>Pos:{inf.time}>\n");
                         }
                     }

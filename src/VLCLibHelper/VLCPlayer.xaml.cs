@@ -34,6 +34,7 @@ public class VLCPlayer
     public event EventHandler? MediaLoaded;
     public event EventHandler? MediaEnded;
     public event EventHandler? MediaFailed;
+    public event EventHandler? VLCLoaded;
     public event FileThumbnail.ThumbnailImage.EndThumbnailHandler? EndThumbnail;
     private MainWindow? _main;
     private CancellationTokenSource _thumCancel = new CancellationTokenSource();
@@ -72,6 +73,10 @@ public class VLCPlayer
         }
 
         ImageGenerator.SceneToImage += SceneToImage;
+        ImageGenerator.CreateThumbnail += GetThumnail;
+        ImageGenerator.CancelThumbnail += ThumbCancel;
+
+        _ = this._main.Dispatcher.BeginInvoke(() => VLCLoaded?.Invoke(this, EventArgs.Empty));
     }
 
     private bool isLoaded = false;

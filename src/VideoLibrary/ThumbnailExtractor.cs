@@ -17,6 +17,11 @@ public partial class ThumbnailExtractor
         ffmpeg.RootPath = Path.Combine(AppContext.BaseDirectory, "ffmpeg");
     }
 
+    public static void SetFFmpegPath(string path)
+    {
+        ffmpeg.RootPath = path;
+    }
+
     public ThumbnailFrame? GetThumbnailAt(string filePath, double seconds)
     {
         IList<ThumbnailFrame> frames = GetThumbnails(filePath, new List<double>() { seconds }, default);
