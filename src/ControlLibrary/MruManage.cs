@@ -36,7 +36,6 @@ public class MruManage
     string _folder = string.Empty;
     int _max;
     bool _flag;
-    string[] _exts = [];
 
     public event RoutedEventHandler? ClickEvent;
     public event RoutedEventHandler? OpenFileEvent;
@@ -49,16 +48,12 @@ public class MruManage
     public List<string> MRUList { get; } = new();
     public int Count => MRUList.Count;
 
-    /// <summary>
-    /// folder holds the scene pictures, max caps the list, flag goes to SceneTip, and files with
-    /// one of exts have no scene picture (music).
-    /// </summary>
+    // folder holds the scene pictures, max caps the list and flag goes to SceneTip.
     public void Initialize(string folder, int max, bool flag, string[] exts)
     {
         _folder = folder;
         _max = max;
         _flag = flag;
-        _exts = exts;
     }
 
     public void AddIcon(string ext, string packUri) => _icons[ext] = packUri;
@@ -170,15 +165,7 @@ public class MruManage
 
     async Task<object?> LoadTip(string file)
     {
-        object? tip;
-        if (_exts.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
-        {
-            tip = File.Exists(file) ? null : Resources.MR_E_NotF;
-        }
-        else
-        {
-            tip = await ThumbnailImage.SceneTip(file, _folder, Resources.MR_E_NotF, _flag, TipWidth, TipHeight);
-        }
+        object? tip = await ThumbnailImage.SceneTip(file, _folder, Resources.MR_E_NotF, _flag, TipWidth, TipHeight);
         if (tip is null or string)
         {
             _tips.Remove(file);

@@ -19,12 +19,12 @@ public class VLCPlayer
 
     public MediaPlayer? MediaPlayer { get; private set; }
 
-    public int Volume { get => MediaPlayer!.Volume; set { MediaPlayer!.Volume = value; } }
+    public int Volume { get => MediaPlayer!.Volume; set { MediaPlayer?.Volume = value; } }
     public bool isLoopPlay { get; set; }
     public bool is360Video { get; private set; }
     public bool isPlaying => MediaPlayer!.IsPlaying;
-    public bool isMuted { get => MediaPlayer!.Mute; set { MediaPlayer!.Mute = value; } }
-    public float SpeedRatio { get => MediaPlayer!.Rate; set { MediaPlayer!.SetRate(value); } }
+    public bool isMuted { get => MediaPlayer!.Mute; set { MediaPlayer?.Mute = value; } }
+    public float SpeedRatio { get => MediaPlayer!.Rate; set { MediaPlayer?.SetRate(value); } }
     public double TotalMilliseconds => MediaPlayer!.Length;
     public TimeSpan Position { get => new TimeSpan(MediaPlayer!.Time * TimeSpan.TicksPerMillisecond); set { MediaPlayer?.SeekTo(value); } }
     public MediaPlayer? MP { get => MediaPlayer; }

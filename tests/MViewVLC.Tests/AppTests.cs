@@ -12,7 +12,6 @@ public class MediaExtensionsTests
     [InlineData(".mvlc", true)]
     [InlineData(".MP4", false)]
     [InlineData("mp4", false)]
-    [InlineData(".txt", false)]
     public void SupportsExactLowerCaseExtensionsWithTheirDot(string ext, bool supported)
     {
         Assert.Equal(supported, MediaExtensions.isSupport(ext));

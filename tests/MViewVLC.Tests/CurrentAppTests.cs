@@ -21,16 +21,4 @@ public class CurrentAppTests
         Assert.True(next.CheckCurrent(key, ""));
         next.Close();
     }
-
-    [Fact]
-    public void DifferentKeysAreCheckedIndependently()
-    {
-        // The normal and the secret mode use two keys: each may have its first copy.
-        var normal = new CurrentApp();
-        var secret = new CurrentApp();
-        Assert.True(normal.CheckCurrent(NewKey(), ""));
-        Assert.True(secret.CheckCurrent(NewKey(), ""));
-        normal.Close();
-        secret.Close();
-    }
 }

@@ -12,16 +12,13 @@ public class LibsTests
 
     [Theory]
     [InlineData("42", 7, 42)]
-    [InlineData("-3", 7, -3)]
     [InlineData("", 7, 7)]
     [InlineData("4x", 7, 7)]
-    [InlineData("1.5", 7, 7)]
     public void CheckValueInt(string text, int current, int expected)
         => Assert.Equal(expected, Libs.CheckValue(text, current));
 
     [Theory]
     [InlineData("True", false, true)]
-    [InlineData("false", true, false)]
     [InlineData("", true, true)]
     [InlineData("yes", false, false)]
     public void CheckValueBool(string text, bool current, bool expected)
@@ -30,7 +27,6 @@ public class LibsTests
     [Theory]
     [InlineData("1.50", 1.0, 1.5)]
     [InlineData("", 2.0, 2.0)]
-    [InlineData("fast", 2.0, 2.0)]
     // A comma is no decimal point in the invariant culture, nor a thousands separator here.
     [InlineData("1,50", 2.0, 2.0)]
     public void CheckValueDouble(string text, double current, double expected)

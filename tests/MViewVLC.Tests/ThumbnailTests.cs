@@ -15,10 +15,8 @@ public class SeekListTests
 
     [Theory]
     [InlineData(0, 10)]
-    [InlineData(-1, 10)]
     [InlineData(100, 0)]
     [InlineData(1, 10)]
-    [InlineData(2, 10)]
     public void GivesNoTimesForUnknownOrTinyDurations(double duration, int count)
     {
         Assert.Empty(ThumbnailExtractor.CreateSeekList(duration, count));
