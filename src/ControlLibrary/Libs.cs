@@ -30,20 +30,11 @@ public static class Libs
     const int SW_SHOWMINNOACTIVE = 7;
 
     [StructLayout(LayoutKind.Sequential)]
-    struct RECT
-    {
-        public int Left;
-        public int Top;
-        public int Right;
-        public int Bottom;
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
     struct MONITORINFO
     {
         public int cbSize;
-        public RECT rcMonitor;
-        public RECT rcWork;
+        public Win32API.RECT rcMonitor;
+        public Win32API.RECT rcWork;
         public uint dwFlags;
     }
 

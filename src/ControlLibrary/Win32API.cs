@@ -34,7 +34,7 @@ public static class Win32API
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    struct RECT
+    internal struct RECT
     {
         public int Left;
         public int Top;

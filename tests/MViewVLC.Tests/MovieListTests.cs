@@ -11,7 +11,7 @@ public class MovieListTests
     {
         var text = new StringBuilder();
         // No indenting: a reader left one node too far would skip the next setting.
-        using (var writer = XmlWriter.Create(text))
+        using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
         {
             writer.WriteStartElement("Settings");
             writer.WriteElementString("Volume", "30");
@@ -86,22 +86,25 @@ public class MovieListTests
     }
 
     [Fact]
-    public void ExportHoldsOnlyTheMediaAndLoadsWithoutAList()
+    public void ExportHoldsOnlyTheMediaAndLoadMvlcReadsIt()
     {
-        string xml = Write(w => Saved().Save(w, @"C:\b.mp3"));
-        var list = new MovieList();
-        using var reader = XmlReader.Create(new StringReader(xml));
-        // Settings.LoadMvlc: every element inside Settings goes to Load.
-        while (reader.Read())
+        string mvlc = Path.Combine(Path.GetTempPath(), $"mviewvlc-{Guid.NewGuid():N}.mvlc");
+        File.WriteAllText(mvlc, Write(w => Saved().Save(w, @"C:\b.mp3")));
+        var settings = new MViewVLC.Properties.Settings();
+        var data = new PlayData();
+        try
         {
-            if (reader.NodeType == XmlNodeType.Element && reader.Name != "Settings")
-                list.Load(reader, null);
+            // LoadMvlc hands every element inside Settings to MovieList.Load without a list.
+            Assert.True(settings.LoadMvlc(mvlc, data));
+        }
+        finally
+        {
+            File.Delete(mvlc);
         }
 
-        PlayData data = Assert.Single(list.PlayList);
         Assert.Equal(@"C:\b.mp3", data.strPath);
         Assert.Equal(TimeSpan.FromSeconds(7).Ticks, data.Position);
-        Assert.Empty(list.MRUList);
+        Assert.Equal(@"C:\b.mp3", Assert.Single(settings.MovieList.PlayList).strPath);
     }
 
     [Fact]
