@@ -58,8 +58,9 @@ public static class Libs
     static extern uint GetOEMCP();
 
     /// <summary>
-    /// The text read as T (string, int, bool, double or Version, invariant culture); current
-    /// when the text is empty or does not parse.
+    /// The text read as T (string, int, bool, double or Version); a double in the current culture,
+    /// the one Settings.Save writes it with, an int in the invariant one. current when the text is
+    /// empty or does not parse.
     /// </summary>
     public static T CheckValue<T>(string text, T current)
     {
@@ -73,7 +74,7 @@ public static class Libs
         else if (typeof(T) == typeof(bool))
             value = bool.TryParse(text, out bool b) ? b : null;
         else if (typeof(T) == typeof(double))
-            value = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : null;
+            value = double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out double d) ? d : null;
         else if (typeof(T) == typeof(Version))
             value = Version.TryParse(text, out Version? v) ? v : null;
         else

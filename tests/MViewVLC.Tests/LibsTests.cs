@@ -1,3 +1,4 @@
+using System.Globalization;
 using ControlLibrary;
 
 namespace MViewVLC.Tests;
@@ -27,10 +28,26 @@ public class LibsTests
     [Theory]
     [InlineData("1.50", 1.0, 1.5)]
     [InlineData("", 2.0, 2.0)]
-    // A comma is no decimal point in the invariant culture, nor a thousands separator here.
-    [InlineData("1,50", 2.0, 2.0)]
     public void CheckValueDouble(string text, double current, double expected)
         => Assert.Equal(expected, Libs.CheckValue(text, current));
+
+    [Fact]
+    public void CheckValueDoubleReadsWhatSettingsWritesInTheCurrentCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            float value = 1.5f;
+            string text = $"{value:F2}";
+            Assert.Equal("1,50", text);
+            Assert.Equal(1.5, Libs.CheckValue(text, 1.0));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
 
     [Theory]
     [InlineData("1.5.41.0", "1.0", "1.5.41.0")]
