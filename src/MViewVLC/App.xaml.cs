@@ -104,7 +104,6 @@ namespace MViewVLC
 				// A start time that fails to parse falls back to zero.
 				StartTime=TimeSpan.TryParse(Start, out var t)?t:TimeSpan.Zero;
 			}
-			argName = InFile;
 			var services = new ServiceCollection();
 			services.AddSingleton<VLCLibHelper.IPlaybackService, VLCLibHelper.PlaybackService>();
 			Services = services.BuildServiceProvider();

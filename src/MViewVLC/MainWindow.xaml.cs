@@ -997,6 +997,7 @@ namespace MViewVLC
                 using (FileStream fs = new FileStream(App.CaptureFile, FileMode.Open, FileAccess.Read))
                 {
                     fs.CopyTo(ms);
+                    ms.Position = 0;
                     image.BeginInit();
                     image.StreamSource = ms;
                     image.EndInit();
@@ -1193,9 +1194,10 @@ namespace MViewVLC
                 }
 
                 // An explicit start time passed in with a copy-data message overrides the resume
-                // choice made above.
+                // choice made above, for this file only.
                 if (TimeSpan.Zero < App.StartTime)
                     time = App.StartTime;
+                App.StartTime = TimeSpan.Zero;
 
                 // A start time past the end of this file, whether from the saved list or the
                 // start-time override, falls back to the beginning.

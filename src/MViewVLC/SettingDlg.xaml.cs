@@ -193,7 +193,7 @@ namespace MViewVLC
             }
 
             // The new entry is appended to the end of the local list only; it reaches the stored
-            // MRU list through the count check in okButton_Click.
+            // MRU list through the list check in okButton_Click.
             var mruFile = new ControlLibrary.MRUFile { file = sFN! };
             mruFile.tip = await FileThumbnail.ThumbnailImage.SceneTip(sFN!, App.WorkPath, 
                 Resource.MR_E_NotF,false, 200, 136);
@@ -223,6 +223,15 @@ namespace MViewVLC
             }
             this.VideoFile = this.cmbFile.Text;
             this.ShortCutF = this.txtFolder.Text;
+            // The folder check only applies to choice 3. It comes before any setting is changed,
+            // so a rejected save leaves Settings.Default as it was.
+            if (chkShort.IsChecked == true && radAnys.IsChecked == true && !Directory.Exists(ShortCutF))
+            {
+                ControlLibrary.MsgBox.Show(this, View.Resources.E_Folder + "\n" + ShortCutF,
+                    View.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
+                this.txtFolder.Focus();
+                return;
+            }
             View.Settings.Default.TopMost = this.chkDisp.IsChecked == true;
             View.Settings.Default.Continue = this.chkCont.IsChecked == true;
             View.Settings.Default.Repeat = this.chkRepy.IsChecked == true;
@@ -243,21 +252,11 @@ namespace MViewVLC
                 else if (radAnys.IsChecked == true)
                 {
                     View.Settings.Default.ShortCut = 3;
-                    // The folder check only applies to choice 3. ShortCut has already been set to
-                    // 3 before returning, so a cancelled save still leaves that value in
-                    // Settings.Default.
-                    if (!Directory.Exists(ShortCutF))
-                    {
-                        ControlLibrary.MsgBox.Show(this, View.Resources.E_Folder + "\n" + ShortCutF,
-                            View.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
-                        this.txtFolder.Focus();
-                        return;
-                    }
                 }
             }
 
             // Mru 反映
-            if (View.Settings.Default.MRUManage.Count != MRUList.Count)
+            if (!View.Settings.Default.MRUManage.MRUList.SequenceEqual(MRUList.Select(m => m.file)))
             {
                 List<string> listFile = new List<string>();
                 foreach (var file in MRUList)
