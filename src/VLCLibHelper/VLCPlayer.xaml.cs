@@ -43,7 +43,7 @@ public class VLCPlayer
     private bool _yaw_on = false;
     private bool _pitch_on = false;
     private Point _start;
-    private float PitchDeg(bool dis) => dis ? -2 : 2;
+    private float StepDeg(bool reverse) => reverse ? -2 : 2;
 
     public VLCPlayer()
     {
@@ -52,23 +52,21 @@ public class VLCPlayer
     public async Task Initialize(MainWindow main)
     {
         _main = main;
-        var _playback = App.Services?.GetRequiredService<IPlaybackService>();
+        var playback = App.Services?.GetRequiredService<IPlaybackService>();
 
-        if(_playback is not null)
+        if(playback is not null)
         {
-            var _libVLC = await _playback.GetLibVlcAsync();
-            this._libVLC = _libVLC;
-            MediaPlayer = new MediaPlayer(this._libVLC);
-            string version = _libVLC.Version;
+            _libVLC = await playback.GetLibVlcAsync();
+            MediaPlayer = new MediaPlayer(_libVLC);
         }
 
         if(MediaPlayer != null)
         { 
-            MediaPlayer.Opening += av;
-            MediaPlayer.LengthChanged += ax;
-            MediaPlayer.TimeChanged += az;
-            MediaPlayer.EndReached += ba;
-            MediaPlayer.EncounteredError += bc;
+            MediaPlayer.Opening += OnOpening;
+            MediaPlayer.LengthChanged += OnLengthChanged;
+            MediaPlayer.TimeChanged += OnTimeChanged;
+            MediaPlayer.EndReached += OnEndReached;
+            MediaPlayer.EncounteredError += OnEncounteredError;
             MediaPlayer.Playing += (s, e) => { Suppresses.Saver(true, true); };
         }
 
@@ -81,7 +79,7 @@ public class VLCPlayer
 
     private bool isLoaded = false;
 
-    private void av(object? s, EventArgs e)
+    private void OnOpening(object? s, EventArgs e)
     {
         isLoaded = false;
         // LibVLC raises events on its own thread, so each one is re-raised through the window
@@ -89,7 +87,7 @@ public class VLCPlayer
         this._main!.Dispatcher.BeginInvoke(() => MediaOpened?.Invoke(this, EventArgs.Empty));
     }
 
-    private void ax(object? s, MediaPlayerLengthChangedEventArgs e)
+    private void OnLengthChanged(object? s, MediaPlayerLengthChangedEventArgs e)
     {
         // LengthChanged can fire more than once per media; isLoaded, reset on Opening, makes
         // MediaLoaded and the 360 check run once per file.
@@ -106,17 +104,17 @@ public class VLCPlayer
         }
     }
 
-    private void az(object? s, MediaPlayerTimeChangedEventArgs e)
+    private void OnTimeChanged(object? s, MediaPlayerTimeChangedEventArgs e)
     {
         this._main!.Dispatcher.BeginInvoke(() => EventTimer?.Invoke(e.Time));
     }
 
-    private void ba(object? s, EventArgs e)
+    private void OnEndReached(object? s, EventArgs e)
     {
         this._main!.Dispatcher.BeginInvoke(() => MediaEnded?.Invoke(this, EventArgs.Empty));
         Suppresses.Saver(false, true);
     }
-    private void bc(object? s, EventArgs e)
+    private void OnEncounteredError(object? s, EventArgs e)
     {
         this._main!.Dispatcher.BeginInvoke(() => MediaFailed?.Invoke(this, EventArgs.Empty));
         Suppresses.Saver(false, true);
@@ -241,13 +239,13 @@ public class VLCPlayer
         switch (key)
         {
         case Key.X:
-            yaw = PitchDeg(shift_on); break;
+            yaw = StepDeg(shift_on); break;
         case Key.Y:
-            pitch = PitchDeg(shift_on); break;
+            pitch = StepDeg(shift_on); break;
         case Key.R:
-            roll = PitchDeg(shift_on); break;
+            roll = StepDeg(shift_on); break;
         case Key.Z:
-            fov = PitchDeg(shift_on); break;
+            fov = StepDeg(shift_on); break;
         // Home resets to a level view with an 80 degree field of view.
         case Key.Home:
             yaw = pitch = roll = 0;
@@ -302,11 +300,11 @@ public class VLCPlayer
                 // is released.
                 if (_yaw_on)
                 {
-                    yaw = PitchDeg(point.X < _start.X);
+                    yaw = StepDeg(point.X < _start.X);
                 } else
                 if (_pitch_on)
                 {
-                    pitch = PitchDeg(_start.Y < point.Y);
+                    pitch = StepDeg(_start.Y < point.Y);
                 } else
                 {
                     // Angle of the drag in degrees, -180 to 180; for example, a drag straight
@@ -317,16 +315,16 @@ public class VLCPlayer
                     // pitch, and diagonal drags roll without locking.
                     if(abs < 20 || 160 < abs)
                     {
-                        yaw = PitchDeg(point.X < _start.X);
+                        yaw = StepDeg(point.X < _start.X);
                         _yaw_on = true;
                     } else
                     if(70 < abs && abs < 110)
                     {
-                        pitch = PitchDeg(_start.Y < point.Y);
+                        pitch = StepDeg(_start.Y < point.Y);
                         _pitch_on = true;
                     } else
                     {
-                        roll = PitchDeg(degree < 0);
+                        roll = StepDeg(degree < 0);
                     }
                 }
                 MediaPlayer.UpdateViewpoint(yaw, pitch, roll, fov, false);
@@ -336,7 +334,7 @@ public class VLCPlayer
             // Only a single wheel notch changes the field of view, by 2 degrees per notch.
             if (arg.WheelData.IsOneWheel)
             {
-                fov = PitchDeg(-1 == (int)(arg.WheelData.Direction));
+                fov = StepDeg(WheelDirection.Down == arg.WheelData.Direction);
                 MediaPlayer.UpdateViewpoint(yaw, pitch, roll, fov, false);
             }
             break;
