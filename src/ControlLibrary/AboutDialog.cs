@@ -53,7 +53,7 @@ public class AboutDialog : Window
     /// <summary>
     /// Shows the dialog modally over the window whose handle is owner.
     /// </summary>
-    public void Show3(nint owner)
+    public void ShowDialog(nint owner)
     {
         new WindowInteropHelper(this).Owner = owner;
         ShowDialog();

@@ -66,8 +66,8 @@ public class ThumbList : FrameworkElement
             return;
 
         _panel.Children.Clear();
-        AddScenes(_image.vThumb1);
-        AddScenes(_image.vThumb2);
+        AddScenes(_image.vScene);
+        AddScenes(_image.vPreview);
         if (_panel.Children.Count == 0)
             return;
 

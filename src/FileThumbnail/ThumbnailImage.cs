@@ -28,12 +28,12 @@ public class ThumbnailImage
     public bool isThumb { get; private set; }
     public string FileName { get; private set; } = string.Empty;
     // Both lists keep their identity for the object's life: callers hold on to them.
-    public List<THUMB> vThumb1 { get; } = new();
-    public List<THUMB> vThumb2 { get; } = new();
+    public List<THUMB> vScene { get; } = new();
+    public List<THUMB> vPreview { get; } = new();
 
     public void SetThumbnail(List<THUMB> list, int kind)
     {
-        List<THUMB> target = (kind == 1) ? vThumb1 : vThumb2;
+        List<THUMB> target = (kind == 1) ? vScene : vPreview;
         target.Clear();
         target.AddRange((kind == 1) ? list.Take(_max) : list);
     }
@@ -41,8 +41,8 @@ public class ThumbnailImage
     public async Task Thumbnail(string file, List<long> marks, int width, int count)
     {
         isThumb = false;
-        vThumb1.Clear();
-        vThumb2.Clear();
+        vScene.Clear();
+        vPreview.Clear();
         FileName = file;
         _width = width;
         object run = new();
@@ -73,11 +73,11 @@ public class ThumbnailImage
     public async Task Favorite(string file, TimeSpan pos)
     {
         BitmapSource? image = await Task.Run(() => ImageGenerator.Scene(file, pos, _width));
-        if (_max <= vThumb1.Count)
+        if (_max <= vScene.Count)
         {
-            vThumb1.RemoveAt(0);
+            vScene.RemoveAt(0);
         }
-        vThumb1.Add(new THUMB() { bitmap = image, time = pos });
+        vScene.Add(new THUMB() { bitmap = image, time = pos });
     }
 
     public static string NameConvert(string path)

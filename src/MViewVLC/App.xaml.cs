@@ -156,7 +156,7 @@ namespace MViewVLC
 			VerInfo.IconImage = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Resources/MViewVLC.ico"));
 			VerInfo.DarkMode = DarkMode;
 			VerInfo.AutoMode = AutoMode;
-			new AboutDialog(VerInfo).Show3(hwnd);
+			new AboutDialog(VerInfo).ShowDialog(hwnd);
 		}
 	}
 	internal class MediaExtensions

@@ -71,7 +71,7 @@ namespace MViewVLC
         double _dbTotalPos = 0;                    // 動画時間
 
         bool isSpeedDisp = true;
-        bool isPosisDisp = true;
+        bool isPositionDisp = true;
 
         bool isOriginal = false;
 
@@ -196,7 +196,7 @@ namespace MViewVLC
             }
             else if (1 < _dbTotalPos)
             {
-                Properties.Settings.Default.MovieList.Rep(_fileName, pos, _thumbImage.isThumb ? _thumbImage.vThumb1 : null);
+                Properties.Settings.Default.MovieList.Rep(_fileName, pos, _thumbImage.isThumb ? _thumbImage.vScene : null);
             }
 
             if (mediaElement.isPlaying)
@@ -254,7 +254,7 @@ namespace MViewVLC
                 }
                 else
                 {
-                    Properties.Settings.Default.MovieList.Rep(_fileName, pos, _thumbImage.isThumb ? _thumbImage.vThumb1 : null);
+                    Properties.Settings.Default.MovieList.Rep(_fileName, pos, _thumbImage.isThumb ? _thumbImage.vScene : null);
                     await ThumbnailImage.SceneToFile(_fileName, App.WorkPath, pos, null, 200);
                     await Properties.Settings.Default.MRUManage.ImageUpdate(_fileName, true);
                 }
@@ -295,8 +295,8 @@ namespace MViewVLC
             sliderSpeedRatio.Visibility = isSpeedDisp? Visibility.Visible : Visibility.Collapsed;
             SpeedRateDisp();
 
-            isPosisDisp = Properties.Settings.Default.Position;
-            sliderPosition.Visibility = isPosisDisp? Visibility.Visible : Visibility.Collapsed;
+            isPositionDisp = Properties.Settings.Default.Position;
+            sliderPosition.Visibility = isPositionDisp? Visibility.Visible : Visibility.Collapsed;
 
             mediaElement.Volume = Properties.Settings.Default.Volume;
             sliderVolume.ToolTip = sliderVolumeTip();
@@ -305,7 +305,7 @@ namespace MViewVLC
             thumbList.Active(_thumbImage);
             thumbList.GetMediaPath += ()=> _fileName;
 
-            floatingTip.ImageList = _thumbImage.vThumb2;
+            floatingTip.ImageList = _thumbImage.vPreview;
 
             await mediaElement.Initialize(this);
             videoViewbox.MediaPlayer = mediaElement.MediaPlayer;
@@ -516,7 +516,7 @@ namespace MViewVLC
                     }
                     else if (_thumbImage.isThumb)
                     {
-                        foreach (var inf in _thumbImage.vThumb1)
+                        foreach (var inf in _thumbImage.vScene)
                         {
                             string temp = Path.Combine(App.WorkPath, $"{DateTime.Now.ToUniversalTime().Ticks:x16}.png");
                             ThumbnailImage.SceneToFile(temp, inf.bitmap);
@@ -538,7 +538,7 @@ namespace MViewVLC
             Properties.Settings.Default.ShortCutF = _shortcutF;
 
             Properties.Settings.Default.Speed = isSpeedDisp;
-            Properties.Settings.Default.Position = isPosisDisp;
+            Properties.Settings.Default.Position = isPositionDisp;
 
             Properties.Settings.Default.Playrate = SpeedSlider;
         }
@@ -1032,9 +1032,9 @@ namespace MViewVLC
                 return;
             }
 
-            if (no < _thumbImage.vThumb1.Count)
+            if (no < _thumbImage.vScene.Count)
             {
-                mediaElement.Position = _thumbImage.vThumb1[no].time;
+                mediaElement.Position = _thumbImage.vScene[no].time;
             }
         }
 
@@ -1045,7 +1045,7 @@ namespace MViewVLC
         {
             // Button 0 is play/pause, so scene times start at index 1.
             int idx = 1;
-            foreach (var item in _thumbImage.vThumb1)
+            foreach (var item in _thumbImage.vScene)
             {
                 // Fills descriptions from button 1 onward and stops once all buttons are used, so
                 // extra scenes are ignored.
@@ -1510,14 +1510,14 @@ namespace MViewVLC
 
         void positionText_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            isPosisDisp = !isPosisDisp;
-            sliderPosition.Visibility = isPosisDisp? Visibility.Visible : Visibility.Collapsed;
+            isPositionDisp = !isPositionDisp;
+            sliderPosition.Visibility = isPositionDisp? Visibility.Visible : Visibility.Collapsed;
             SliderSizeChange();
         }
 
         void SliderSizeChange(bool delay = true)
         {
-            if (!isPosisDisp || !expVideo.IsExpanded)
+            if (!isPositionDisp || !expVideo.IsExpanded)
                 return;
 
             const double offset = 36;
@@ -1538,13 +1538,13 @@ namespace MViewVLC
                 timer.Tick += (object? s, EventArgs e) =>
                 {
                     timer.Stop();
-                    Ax();
+                    FitSlider();
                 };
             }
             else
-                Ax();
+                FitSlider();
 
-            void Ax()
+            void FitSlider()
             {
                 // The slider fills the width left after its own left edge and the remaining-time
                 // text plus a 36-unit margin; widths under 100 are left unchanged.

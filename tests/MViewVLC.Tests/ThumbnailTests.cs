@@ -38,8 +38,8 @@ public class ThumbnailImageTests
     public void SetThumbnailCopiesIntoListsThatKeepTheirIdentity()
     {
         var image = new ThumbnailImage(2);
-        List<THUMB> previews = image.vThumb2;
-        List<THUMB> marks = image.vThumb1;
+        List<THUMB> previews = image.vPreview;
+        List<THUMB> marks = image.vScene;
         var work = Scenes(1, 2, 3);
 
         image.SetThumbnail(work, 2);
@@ -48,11 +48,11 @@ public class ThumbnailImageTests
         image.SetThumbnail(work, 1);
         work.Clear();
 
-        Assert.Same(previews, image.vThumb2);
-        Assert.Same(marks, image.vThumb1);
-        Assert.Equal(new[] { 1.0, 2, 3 }, image.vThumb2.Select(t => t.time.TotalSeconds));
+        Assert.Same(previews, image.vPreview);
+        Assert.Same(marks, image.vScene);
+        Assert.Equal(new[] { 1.0, 2, 3 }, image.vPreview.Select(t => t.time.TotalSeconds));
         // The marked scenes are capped at the count given to the constructor.
-        Assert.Equal(new[] { 4.0, 5 }, image.vThumb1.Select(t => t.time.TotalSeconds));
+        Assert.Equal(new[] { 4.0, 5 }, image.vScene.Select(t => t.time.TotalSeconds));
     }
 
     [Fact]
@@ -74,7 +74,7 @@ public class ThumbnailImageTests
         try
         {
             Task running = image.Thumbnail("a.mp4", new List<long>(), 200, 26);
-            while (image.vThumb1.Count == 0)
+            while (image.vScene.Count == 0)
             {
                 await Task.Delay(10);
             }
@@ -86,7 +86,7 @@ public class ThumbnailImageTests
             Assert.Equal(1, cancelled);
             Assert.False(ended);
             Assert.False(image.isThumb);
-            Assert.Equal(7, image.vThumb1.Single().time.TotalSeconds);
+            Assert.Equal(7, image.vScene.Single().time.TotalSeconds);
         }
         finally
         {
@@ -118,7 +118,7 @@ public class ThumbnailImageTests
         Assert.True(ended);
         Assert.True(image.isThumb);
         Assert.Equal("b.mp4", image.FileName);
-        Assert.Equal(26, image.vThumb2.Single().time.TotalSeconds);
+        Assert.Equal(26, image.vPreview.Single().time.TotalSeconds);
     }
 
     [Fact]

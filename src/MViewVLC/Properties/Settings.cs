@@ -86,11 +86,11 @@ namespace MViewVLC.Properties
         {
             // When this is true, the save is a .mvlc playlist export. When it is false, it writes
             // the normal settings file.
-            var flag = true;
+            var isExport = true;
             if (string.IsNullOrEmpty(path))
             {
                 path = Path.Combine(App.WorkPath, FileName);
-                flag = false;
+                isExport = false;
             }
             else
             {
@@ -125,7 +125,7 @@ namespace MViewVLC.Properties
 
                     // An export stores only the given media. The settings file stores the
                     // recent-media list, capped at MRUCount entries.
-                    if (flag)
+                    if (isExport)
                         MovieList.Save(writer, media);
                     else
                         MovieList.Save(writer, MRUManage.MRUList, MRUCount);
@@ -259,7 +259,7 @@ namespace MViewVLC.Properties
         {
             // A fresh list is used so that a failed or empty .mvlc read leaves the current
             // MovieList untouched.
-            var _movieList = new MovieList();
+            var movieList = new MovieList();
             try
             {
                 using (var reader = XmlReader.Create(mvlc))
@@ -277,16 +277,16 @@ namespace MViewVLC.Properties
                                 // Every element inside Settings goes to MovieList.Load with a null
                                 // list. Only the playlist data is gathered here, and the
                                 // preferences in the file are not applied.
-                                _movieList.Load(reader, (List<string>)null!);
+                                movieList.Load(reader, (List<string>)null!);
                             }
                         }
                     }
                 }
                 // Only the first playlist entry is used. With an empty list, data, the recent list
                 // and MovieList stay unchanged and the method returns false.
-                if ( 0 < _movieList.PlayList.Count)
+                if ( 0 < movieList.PlayList.Count)
                 {
-                    data.Copy(_movieList.PlayList[0]);
+                    data.Copy(movieList.PlayList[0]);
                     // The loaded media is recorded both in the recent list and in the current
                     // MovieList.
                     MRUManage.Update(data.strPath);
