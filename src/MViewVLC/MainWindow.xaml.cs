@@ -1016,10 +1016,10 @@ namespace MViewVLC
             // The incoming number is the raw Key enum value. The first range shifts the top-row
             // digit keys and the second shifts the numpad digit keys down to 0..9, so D3 and
             // NumPad3 both select scene index 3.
-            if ((34 <= no) && (no <= 43))
-                no -= 34;
-            else if ((74 <= no) && (no <= 83))
-                no -= 74;
+            if (((int)Key.D0 <= no) && (no <= (int)Key.D9))
+                no -= (int)Key.D0;
+            else if (((int)Key.NumPad0 <= no) && (no <= (int)Key.NumPad9))
+                no -= (int)Key.NumPad0;
 
             // A negative index (the F key passes -1) records the current position as a favorite
             // scene instead of seeking.

@@ -100,8 +100,7 @@ namespace MViewVLC
         // ウインドウ移動
         private void Move_Click(object sender, RoutedEventArgs e)
         {
-            // WM_SYSCOMMAND / SC_MOVE
-            Win.SendMessage(Handle, 0x0112, new IntPtr(0xF010), IntPtr.Zero);
+            Win.SendMessage(Handle, Win.WM_SYSCOMMAND, Win.SC_MOVE, IntPtr.Zero);
         }
 
         // Version & Manual
