@@ -432,7 +432,7 @@ namespace MViewVLC
                     {
                         // LCID 1041 selects Japanese for the new instance; any other culture
                         // starts it in English.
-                        string lang = (1041 == (uint)Properties.Resources.Culture.LCID)? "ja" : "en";
+                        string lang = (1041 == Properties.Resources.Culture.LCID)? "ja" : "en";
                         Process.Start(new ProcessStartInfo
                         {
                             FileName = Environment.ProcessPath,
@@ -584,10 +584,8 @@ namespace MViewVLC
 
         public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, Point offset)
         {
-            CustomPopupPlacement placement1 =
-                new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical);
-
-            return new CustomPopupPlacement[] { placement1 };
+            return new CustomPopupPlacement[] {
+                new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical) };
         }
 
         void ShowContextMenu()
@@ -688,7 +686,7 @@ namespace MViewVLC
             if (App.AutoMode && _Theme.CheckTheme(this, msg, lParam))
                 handled = true;
 
-            if ((uint)DpiHelper.DpiChanged == msg)
+            if (DpiHelper.DpiChanged == msg)
             {
                 SliderSizeChange(true);
                 isOriginal = false;
@@ -796,7 +794,7 @@ namespace MViewVLC
             TimeSpan rest = tSpan - pos;
 
             PlayTime2.Text = $"{rest:hh\\:mm\\:ss}";
-            PlayTime1.Text = 0.5 < pos.TotalSeconds ? $"{pos:hh\\:mm\\:ss}" : $"Position";
+            PlayTime1.Text = 0.5 < pos.TotalSeconds ? $"{pos:hh\\:mm\\:ss}" : "Position";
 
             string speedInfo = $"x {SpeedSlider:F1}";
             Title = $"{pos:h\\:mm\\:ss} {_videoName} ({tSpan - pos:h\\:mm\\:ss}) {speedInfo}";
@@ -1451,7 +1449,7 @@ namespace MViewVLC
 
         void SpeedRateDisp()
         {
-            string speedInfo = $"Speed";
+            string speedInfo = "Speed";
             // With the slider hidden, the label itself shows the current speed.
             if (!isSpeedDisp)
                 speedInfo += $" x {SpeedSlider:F1}";

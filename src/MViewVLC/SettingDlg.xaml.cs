@@ -120,9 +120,8 @@ namespace MViewVLC
         {
             // Offset (0,0) on the vertical axis puts the popup's top-left corner at the target's
             // top-left corner.
-            CustomPopupPlacement placement = new CustomPopupPlacement(
-                new Point(0, 0), PopupPrimaryAxis.Vertical) { };
-            return new CustomPopupPlacement[] { placement };
+            return new CustomPopupPlacement[] {
+                new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical) };
         }
         private void ShowContextMenu()
         {
@@ -193,8 +192,8 @@ namespace MViewVLC
 
             // The new entry is appended to the end of the local list only; it reaches the stored
             // MRU list through the list check in okButton_Click.
-            var mruFile = new ControlLibrary.MRUFile { file = sFN! };
-            mruFile.tip = await FileThumbnail.ThumbnailImage.SceneTip(sFN!, App.WorkPath, 
+            var mruFile = new ControlLibrary.MRUFile { file = sFN };
+            mruFile.tip = await FileThumbnail.ThumbnailImage.SceneTip(sFN, App.WorkPath, 
                 Resource.MR_E_NotF,false, 200, 136);
             MRUList.Add(mruFile);
             this.cmbFile.Text = mruFile.file;

@@ -75,7 +75,7 @@ public partial class ThumbnailExtractor
         // The last 2 seconds are skipped so seeks do not land on the very end.
         double end = durationSec - margin;
 
-        double span = 0 < thumbnailCount ? end / (0 == thumbnailCount ? 2 : thumbnailCount) : -thumbnailCount;
+        double span = end / thumbnailCount;
         double now = 0 < end ? margin : 0;
         // Gaps under 30 seconds are widened to half the usable length; for example, 100 s with 26
         // thumbnails gives end 98, span 49, times 2, 51.

@@ -277,7 +277,7 @@ namespace MViewVLC.Properties
                                 // Every element inside Settings goes to MovieList.Load with a null
                                 // list. Only the playlist data is gathered here, and the
                                 // preferences in the file are not applied.
-                                movieList.Load(reader, (List<string>)null!);
+                                movieList.Load(reader, null);
                             }
                         }
                     }
