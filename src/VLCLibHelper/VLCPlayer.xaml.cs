@@ -71,7 +71,7 @@ public class VLCPlayer
         }
 
         ImageGenerator.SceneToImage += SceneToImage;
-        ImageGenerator.CreateThumbnail += GetThumnail;
+        ImageGenerator.CreateThumbnail += GetThumbnail;
         ImageGenerator.CancelThumbnail += ThumbCancel;
 
         _ = this._main.Dispatcher.BeginInvoke(() => VLCLoaded?.Invoke(this, EventArgs.Empty));
@@ -96,7 +96,7 @@ public class VLCPlayer
             isLoaded = true;
             // Runs once the length is known, when the track list is expected to be filled; until
             // then is360Video keeps the previous file's value.
-            is360Video = Chack360Video();
+            is360Video = Check360Video();
             this._main!.Dispatcher.BeginInvoke(async () =>
             {
                 MediaLoaded?.Invoke(this, EventArgs.Empty);
@@ -120,7 +120,7 @@ public class VLCPlayer
         Suppresses.Saver(false, true);
     }
 
-    private bool Chack360Video()
+    private bool Check360Video()
     {
         if (_Media == null)
         {
@@ -348,7 +348,7 @@ public class VLCPlayer
         _thumCancel.Cancel();    
     }
 
-    public async Task GetThumnail(string file, ThumbnailImage thi, System.Collections.Generic.List<long> vMark, int width = 200, int count = 26)
+    public async Task GetThumbnail(string file, ThumbnailImage thi, List<long> vMark, int width = 200, int count = 26)
     {
         if (_main == null) return;
         // The old source is disposed and replaced on each call, so ThumbCancel only stops the
